@@ -23,19 +23,22 @@ namespace System.Data.Sql
 
             Match m;
             while ((m = Top.Match(sql)).Success)
-            {
-                int end = End(sql, m.Index + m.Length);
-                sql = sql.Substring(0, m.Index) + "select " + sql.Substring(m.Index + m.Length, end - m.Index - m.Length)
-                    + " limit " + m.Groups[1].Value + sql.Substring(end);
-            }
+                sql = Wrap(sql, m, "select ", " limit " + m.Groups[1].Value);
             while ((m = DateAddMonths.Match(sql)).Success)
-            {
-                int end = End(sql, m.Index + m.Length);
-                sql = sql.Substring(0, m.Index) + "datetime(" + sql.Substring(m.Index + m.Length, end - m.Index - m.Length)
-                    + ", (" + m.Groups[1].Value + ") || ' months'" + sql.Substring(end);
-            }
+                sql = Wrap(sql, m, "datetime(", ", (" + m.Groups[1].Value + ") || ' months'");
             return UsDate.Replace(sql, d => string.Format(CultureInfo.InvariantCulture, "'{0}-{1:00}-{2:00}'",
                 d.Groups[3].Value, int.Parse(d.Groups[1].Value), int.Parse(d.Groups[2].Value)));
+        }
+
+        /// <summary>
+        /// Puts head in place of the match, and tail after the text that follows it up to the end
+        /// of its group.
+        /// </summary>
+        private static string Wrap(string sql, Match m, string head, string tail)
+        {
+            int start = m.Index + m.Length;
+            int end = End(sql, start);
+            return sql.Substring(0, m.Index) + head + sql.Substring(start, end - start) + tail + sql.Substring(end);
         }
 
         /// <summary>

@@ -60,8 +60,8 @@ namespace System.Data.OleDb
         }
 
         /// <summary>
-        /// Access reads a #date# literal in the current culture; it is stored as ISO date text,
-        /// with the time when the literal has one.
+        /// Access reads a #date# literal as month/day/year (or year-month-day) whatever the
+        /// machine's culture; it is stored as ISO date text, with the time when the literal has one.
         /// </summary>
         public override string CommandText
         {
@@ -69,7 +69,7 @@ namespace System.Data.OleDb
             set
             {
                 base.CommandText = value == null ? value : DateLiteral.Replace(value, m => !m.Groups[1].Success ? m.Value
-                    : "'" + DateTime.Parse(m.Groups[1].Value, CultureInfo.CurrentCulture).ToString(
+                    : "'" + DateTime.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture).ToString(
                         m.Groups[1].Value.Contains(":") ? "yyyy-MM-dd HH:mm:ss" : "yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
             }
         }

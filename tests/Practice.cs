@@ -41,8 +41,8 @@ namespace SesameIntegrator.Tests
             doc.Save(config);
         }
 
-        /// <summary>Starts the program as a user does and returns what it printed.</summary>
-        public string Run()
+        /// <summary>Starts the program as a user does, in the culture that lang names when given, and returns what it printed.</summary>
+        public string Run(string lang = null)
         {
             ProcessStartInfo start = new ProcessStartInfo("dotnet", "SesameIntegrator.dll")
             {
@@ -50,6 +50,11 @@ namespace SesameIntegrator.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
+            if (lang != null)
+            {
+                start.Environment.Remove("LC_ALL");
+                start.Environment["LANG"] = lang;
+            }
             using (Process process = Process.Start(start))
             {
                 Task<string> error = process.StandardError.ReadToEndAsync();

@@ -37,10 +37,10 @@ namespace SesameIntegrator.Tests
             _sesame = run.Practice;
         }
 
-        private string Snapshot()
+        private static string Snapshot(Practice sesame)
         {
-            return string.Join("\n", _sesame.Rows("select name from sqlite_master where type = 'table' order by name")
-                .SelectMany(table => _sesame.Rows("select '" + table + "', * from " + table + " order by 2")));
+            return string.Join("\n", sesame.Rows("select name from sqlite_master where type = 'table' order by name")
+                .SelectMany(table => sesame.Rows("select '" + table + "', * from " + table + " order by 2")));
         }
 
         [Fact]
@@ -59,9 +59,20 @@ namespace SesameIntegrator.Tests
                 _sesame.Rows("select name from sqlite_master where type = 'table' order by name")
                     .Select(table => table + " " + _sesame.Rows("select count(*) from " + table).Single()));
 
-            string first = Snapshot();
+            string first = Snapshot(_sesame);
             _sesame.Run();
-            Assert.Equal(first, Snapshot());
+            Assert.Equal(first, Snapshot(_sesame));
+
+            // A day-first culture with a decimal comma writes the same dates and amounts.
+            const string Cents = "update billing set amt = 35.5 where billing_id like 'BB8%';";
+            using (Practice us = new Practice(Cents))
+            using (Practice german = new Practice(Cents))
+            {
+                us.Run("en_US.UTF-8");
+                german.Run("de_DE.UTF-8");
+                Assert.Contains("|35.5|Broken bracket|C|355.5|", Snapshot(us));
+                Assert.Equal(Snapshot(us), Snapshot(german));
+            }
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Data.OleDb;
 using SesameIntegrator.DataTransferObjects;
 using log4net;
 using System.Configuration;
+using System.Globalization;
 
 namespace SesameIntegrator.DataLayer
 {
@@ -682,7 +683,7 @@ namespace SesameIntegrator.DataLayer
                             "Null"), conn);
                         cmd.ExecuteNonQuery();
                     }
-                    cmd = new OleDbCommand(string.Format(
+                    cmd = new OleDbCommand(string.Format(CultureInfo.InvariantCulture,
                         "insert into Accounts (id, patientResponsibleLinkID, InsuranceContractID, currentDue, Over30, Over60, Over90, Balance, Total, NextPaymentDate, NextPaymentAmount) " +
                             "values  ('{0}', '{1}', {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10})",
                         embeddedQuotes(Convert.ToString(contract.CrpID)),
@@ -753,7 +754,7 @@ namespace SesameIntegrator.DataLayer
             {
                 using (OleDbConnection conn = GetConnection("Sesame"))
                 {
-                    cmd = new OleDbCommand(string.Format(
+                    cmd = new OleDbCommand(string.Format(CultureInfo.InvariantCulture,
                         "insert into Ledgers (id, accountID, LedgerDateTime, Amount, Description, LedgerType, Due, Balance) " +
                             "values ('{0}','{1}',{2},{3},{4},'{5}',{6},{7})",
                         embeddedQuotes(bill.BillingID.ToString()),
@@ -836,12 +837,12 @@ namespace SesameIntegrator.DataLayer
             {
                 if(bTime)
                 {
-                    // "g" so it shows dates and times
-                    return "#" + d.ToString("g") + "#";
+                    // "g" so it shows dates and times, in the month/day/year form Access reads
+                    return "#" + d.ToString("g", CultureInfo.InvariantCulture) + "#";
                 }
                 else
                 {
-                    return "#" + d.ToString("d") + "#";
+                    return "#" + d.ToString("d", CultureInfo.InvariantCulture) + "#";
                 }
             }
         }
@@ -854,7 +855,7 @@ namespace SesameIntegrator.DataLayer
             }
             else
             {
-                return d.ToString();
+                return d.ToString(CultureInfo.InvariantCulture);
             }
         }
 

@@ -40,7 +40,7 @@ namespace SesameIntegrator
         }
         public static void SendEmail(string email, string subject, string body, string fromAddress, string smtpAddress, List<Attachment> lstAttach)
         {
-            MailMessage mailMsg = new MailMessage(fromAddress, email);
+            using MailMessage mailMsg = new MailMessage(fromAddress, email);
             string attachDetail = string.Empty;
             if (lstAttach != null)
             {
@@ -61,7 +61,7 @@ namespace SesameIntegrator
             mailMsg.Subject = subject;
             mailMsg.Body = body;
 
-            SmtpClient smtpClient = new SmtpClient(smtpAddress);
+            using SmtpClient smtpClient = new SmtpClient(smtpAddress);
             // The sender address doubles as the SMTP user name.
             smtpClient.Credentials = new NetworkCredential(fromAddress, "<smtp-password>");
             // Send throws on any SMTP failure. Nothing here catches that, so the exception goes to

@@ -582,6 +582,7 @@ namespace SesameIntegrator.DataLayer
 
                     cmd = new OleDbCommand(cmdString, conn);
                     cmd.ExecuteNonQuery();
+                    cmd.Dispose();
 
                     // add appointment-procedure link
                     cmd = new OleDbCommand(string.Format(
@@ -590,6 +591,7 @@ namespace SesameIntegrator.DataLayer
                          appt.ApptID.ToString(),
                          appt.Proc.ProcID.ToString()), conn);
                     cmd.ExecuteNonQuery();
+                    cmd.Dispose();
                 }
             }
             catch (Exception ex)

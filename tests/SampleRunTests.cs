@@ -70,8 +70,9 @@ namespace SesameIntegrator.Tests
             {
                 us.Run("en_US.UTF-8");
                 german.Run("de_DE.UTF-8");
-                Assert.Contains("|35.5|Broken bracket|C|355.5|", Snapshot(us));
-                Assert.Equal(Snapshot(us), Snapshot(german));
+                string american = Snapshot(us);
+                Assert.Contains("|35.5|Broken bracket|C|355.5|", american);
+                Assert.Equal(american, Snapshot(german));
             }
         }
 

@@ -53,9 +53,9 @@ namespace SesameIntegrator.DataLayer
                                 // its ToString, which gives an empty string, so both show as @p=
                                 // or @p=''.
                                 if (i == 0) // no comma infront of first value
-                                    ret += parm.ParameterName.ToString() + "=" + (parm.Value == null ? "" : parm.Value.ToString());
+                                    ret += parm.ParameterName + "=" + (parm.Value == null ? "" : parm.Value.ToString());
                                 else
-                                    ret += "," + parm.ParameterName.ToString() + "=" + (parm.Value == null ? "" : parm.Value.ToString());
+                                    ret += "," + parm.ParameterName + "=" + (parm.Value == null ? "" : parm.Value.ToString());
                                 break;
                             }
                         default:
@@ -63,9 +63,9 @@ namespace SesameIntegrator.DataLayer
                                 // The first parameter follows the command text with a space and no
                                 // comma, e.g. "Query: usp_Get @id=5,@name='Bob'".
                                 if (i == 0) // no comma infront of first value
-                                    ret += parm.ParameterName.ToString() + "='" + (parm.Value == null ? "" : parm.Value.ToString()) + "'";
+                                    ret += parm.ParameterName + "='" + (parm.Value == null ? "" : parm.Value.ToString()) + "'";
                                 else
-                                    ret += "," + parm.ParameterName.ToString() + "='" + (parm.Value == null ? "" : parm.Value.ToString()) + "'";
+                                    ret += "," + parm.ParameterName + "='" + (parm.Value == null ? "" : parm.Value.ToString()) + "'";
 
                                 break;
                             }
@@ -136,8 +136,7 @@ namespace SesameIntegrator.DataLayer
             if (rdr.GetValue(ordinal) == DBNull.Value)
                 return Int16.MinValue;
 
-            // GetInt16 already returns a short, so Convert.ToInt16 leaves the value unchanged.
-            return Convert.ToInt16(rdr.GetInt16(ordinal));
+            return rdr.GetInt16(ordinal);
         }
 
         /// <summary>

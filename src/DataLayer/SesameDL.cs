@@ -462,7 +462,6 @@ namespace SesameIntegrator.DataLayer
 
         internal void InsertStaff(StaffDTO staff)
         {
-            OleDbCommand cmd;
             try
             {
                 using (OleDbConnection conn = GetConnection("Sesame"))
@@ -474,7 +473,7 @@ namespace SesameIntegrator.DataLayer
                         SqlAccessValue(staff.LastName), 
                         "Ortho");
 
-                    using (cmd = new OleDbCommand(cmdString, conn))
+                    using (OleDbCommand cmd = new OleDbCommand(cmdString, conn))
                     {
                         cmd.ExecuteNonQuery();
                     }
@@ -509,7 +508,6 @@ namespace SesameIntegrator.DataLayer
 
         internal void InsertRecall(RecallDTO recall)
         {
-            OleDbCommand cmd;
             try
             {
                 using (OleDbConnection conn = GetConnection("Sesame"))
@@ -521,7 +519,7 @@ namespace SesameIntegrator.DataLayer
                         recall.OfficeID.ToString(),
                         SqlAccessValue(recall.RecallDate));
                      
-                    using (cmd = new OleDbCommand(cmdString, conn))
+                    using (OleDbCommand cmd = new OleDbCommand(cmdString, conn))
                     {
                         cmd.ExecuteNonQuery();
                     }
@@ -764,7 +762,7 @@ namespace SesameIntegrator.DataLayer
                         SqlAccessValue(bill.TransDate, true),
                         bill.Amt,
                         SqlAccessRequiredValue(bill.Description),
-                        embeddedQuotes(Convert.ToString(bill.LedgerType)),
+                        embeddedQuotes(bill.LedgerType),
                         bill.AmtDue,
                         bill.Balance), conn);
                     cmd.ExecuteNonQuery();
